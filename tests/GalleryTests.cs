@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.ComponentModel;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.Text.RegularExpressions;
@@ -168,6 +169,28 @@ namespace Rebex.Web.Tests
 				Assert.Equal("z.png", ids.PreviousImageName(strPicture));
 				Assert.Equal("", ids.PreviousImageName("z.png"));
 				Assert.Equal("", ids.NextImageName("a.png"));
+			}
+		}
+
+		[Fact]
+		public void EveryOfferedRepeatLayoutRenders()
+		{
+			string strGalleries="";
+			foreach (string strLayout in TypeDescriptor.GetProperties(typeof(ImageGallery))["RepeatLayout"].Converter.GetStandardValues())
+			{
+				strGalleries+="<rx:ImageGallery runat='server' ImageFolder='images' Columns='2' Title='"+strLayout+"' RepeatLayout='"+strLayout+
+					"'><ThumbnailTemplate>[{img_filename}]</ThumbnailTemplate></rx:ImageGallery>";
+			}
+			using (Site site=new Site(strGalleries))
+			{
+				site.AddPicture("a.png", 20, 20);
+				site.AddPicture("b.png", 20, 20);
+				site.AddPicture("c.png", 20, 20);
+				string strPage=site.Get();
+
+				Assert.DoesNotContain("is not supported", strPage);
+				Assert.Contains("<tr><td>[a][b][c]</td></tr>", strPage);
+				Assert.Equal("a,b,c,a,b,c", Items(strPage));
 			}
 		}
 	}

@@ -55,7 +55,7 @@ namespace Rebex.Web
 
 		internal class RepeatLayoutConverter : StringConverter
 		{
-			static private string[] defaultRepeatLayout = new string[] { "table", "grid" };
+			static private string[] defaultRepeatLayout = new string[] { "table", "flow" };
 			static private StandardValuesCollection svc = new StandardValuesCollection(defaultRepeatLayout);
 
 			public override bool GetStandardValuesSupported(ITypeDescriptorContext context)

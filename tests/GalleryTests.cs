@@ -129,16 +129,25 @@ namespace Rebex.Web.Tests
 			}
 		}
 
+		/// <param name="strAttributes">More attributes of the gallery.</param>
+		/// <param name="strAppSettings">appSettings entries of web.config.</param>
+		/// <returns>A site whose gallery shows five pictures, two on a page.</returns>
+		private static Site PagedSite(string strAttributes, string strAppSettings="")
+		{
+			Site site=new Site("<rx:ImageGallery runat='server' ImageFolder='images' Columns='2' AllowPaging='true' PageSize='1' "+strAttributes+
+				"><ThumbnailTemplate>[{img_filename}]</ThumbnailTemplate></rx:ImageGallery>", strAppSettings);
+			foreach (string strName in new string[] { "a", "b", "c", "d", "e" })
+			{
+				site.AddPicture(strName+".png", 20, 20);
+			}
+			return site;
+		}
+
 		[Fact]
 		public void PagingShowsPageLinksThatPostBack()
 		{
-			using (Site site=new Site(
-				"<rx:ImageGallery runat='server' ImageFolder='images' Columns='2' AllowPaging='true' PageSize='1'><ThumbnailTemplate>[{img_filename}]</ThumbnailTemplate></rx:ImageGallery>"))
+			using (Site site=PagedSite(""))
 			{
-				foreach (string strName in new string[] { "a", "b", "c", "d", "e" })
-				{
-					site.AddPicture(strName+".png", 20, 20);
-				}
 				string strPage=site.Get();
 				Assert.Equal("a,b", Items(strPage));
 				Assert.Contains("align='right'>1&nbsp;<a", strPage);
@@ -146,6 +155,35 @@ namespace Rebex.Web.Tests
 				strPage=site.Click(strPage, "2");
 				Assert.Equal("c,d", Items(strPage));
 				Assert.Equal("e", Items(site.Click(strPage, "3")));
+			}
+		}
+
+		[Fact]
+		public void PrecreatedPagesOnFileChange()
+		{
+			using (Site site=PagedSite("PrecreatingMode='onfilechange'"))
+			{
+				string strPage=site.Get();
+				Assert.Equal("a,b", Items(strPage));
+				Assert.True(File.Exists(Path.Combine(site.m_strImageDir, "_thumbs/_thumbhtmlcodelist.xml")));
+				Assert.Equal("c,d", Items(site.Click(strPage, "2")));
+
+				site.AddPicture("a0.png", 20, 20);
+				Assert.Equal("a,a0", Items(site.Get()));
+			}
+		}
+
+		[Fact]
+		public void PrecreatedPagesOnFirstTimeFromWebConfig()
+		{
+			using (Site site=PagedSite("", "<add key='ImageGalleryItemPrecreatingMode' value='onfirsttime'/>"))
+			{
+				Assert.Equal("a,b", Items(site.Get()));
+
+				site.AddPicture("a0.png", 20, 20);
+				string strPage=site.Get();
+				Assert.Equal("a,b", Items(strPage));
+				Assert.Equal("c,d", Items(site.Click(strPage, "2")));
 			}
 		}
 

@@ -62,7 +62,7 @@ namespace Rebex.Web
 		{
 			StringCollection thumbHTMLCodeList=new StringCollection();
 			
-			XmlNodeList nl=m_xmldThumbHTMLCodeList.SelectNodes("pages/page[@number='"+nPageNumber+"']/*");
+			XmlNodeList nl=m_xmldThumbHTMLCodeList.SelectNodes("pages/page[@number='"+(nPageNumber+1)+"']/*");
 			foreach(XmlNode node in nl)
 			{
 				thumbHTMLCodeList.Add(this.XMLDecode(node.InnerXml));

@@ -71,13 +71,17 @@ namespace Rebex.Web.Tests
 				Assert.Equal("images/s/a.jpeg 50x40,images/c/a.jpeg 50x40,images/w/a.jpeg 50x25,images/h/a.jpeg 80x40,images/g/a.gif 100x100", Items(strPage));
 				using (Bitmap crop=new Bitmap(Path.Combine(site.m_strImageDir, "c/a.jpeg")))
 				{
-					// The middle of the picture is its ellipse, the background shows only in the corners.
-					Assert.True(crop.GetPixel(1, 20).R>100 && crop.GetPixel(1, 20).B<100, crop.GetPixel(1, 20).ToString());
+					// Cut from the middle, the ellipse reaches the left edge here; stretched or cut from the left, the background shows.
+					Color color=crop.GetPixel(1, 10);
+					Assert.True(color.R>100 && color.B<100, color.ToString());
 				}
 				using (Image gif=Image.FromFile(Path.Combine(site.m_strImageDir, "g/a.gif")))
 				{
 					Assert.Equal(ImageFormat.Gif, gif.RawFormat);
 				}
+
+				site.AddPicture("a.png", 100, 100);
+				Assert.Contains("images/w/a.jpeg 50x50", Items(site.Get()));
 			}
 		}
 

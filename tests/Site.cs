@@ -55,16 +55,6 @@ namespace Rebex.Web.Tests
 			}
 		}
 
-		/// <param name="strPicture">File name of a picture in the image folder.</param>
-		/// <returns>Width and height of the picture.</returns>
-		public Size PictureSize(string strPicture)
-		{
-			using (Image img=Image.FromFile(Path.Combine(m_strImageDir, strPicture)))
-			{
-				return img.Size;
-			}
-		}
-
 		/// <returns>The page as a first request gets it.</returns>
 		public string Get()
 		{

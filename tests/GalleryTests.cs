@@ -47,6 +47,12 @@ namespace Rebex.Web.Tests
 				Assert.Contains("<filename>b.jpg</filename>", strDescription);
 				Assert.DoesNotContain("d.bmp", strDescription);
 			}
+			using (Site site=new Site("<rx:ImageGallery runat='server' ImageFolder='images' Columns='0'><ThumbnailTemplate>[{img_filename}]</ThumbnailTemplate></rx:ImageGallery>"))
+			{
+				site.AddPicture("a.png", 20, 20);
+				site.AddPicture("b.png", 20, 20);
+				Assert.Contains("<tr><td  >[a]</td></tr><tr><td  >[b]</td></tr>", site.Get());
+			}
 		}
 
 		[Fact]

@@ -1067,7 +1067,7 @@ namespace Rebex.Web
 						for (int nInd = 0; nInd < nCount; )
 						{
 							html += "<tr>";
-							for (int i = 0; i < Columns; i++)
+							for (int i = 0; i < Math.Max(Columns, 1); i++)
 							{
 								if (nInd < nCount)
 									html += "<td " + align + " " + valign + ">" + strcHTMLCodeList[nInd] + "</td>";

@@ -242,6 +242,14 @@ namespace Rebex.Web
 					strItemCode.Replace("{img_size_b}", strTemp);
 			}
 
+			if (img!=null)
+			{
+				img.Dispose();
+			}
+			if (thumb!=null)
+			{
+				thumb.Dispose();
+			}
 			return strItemCode;
 		}
 

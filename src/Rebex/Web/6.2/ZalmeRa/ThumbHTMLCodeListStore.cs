@@ -43,10 +43,10 @@ namespace Rebex.Web
 		{
 			get
 			{
-				XmlNode pages=m_xmldThumbHTMLCodeList.SelectSingleNode("pages");
-				string strLastModTime=pages.Attributes.GetNamedItem("creationtime").Value;
 				try
 				{
+					XmlNode pages=m_xmldThumbHTMLCodeList.SelectSingleNode("pages");
+					string strLastModTime=pages.Attributes.GetNamedItem("creationtime").Value;
 					return DateTime.Parse(strLastModTime);
 				}
 				catch

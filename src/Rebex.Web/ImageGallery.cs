@@ -751,7 +751,7 @@ namespace Rebex.Web
 		}
 
 
-		private int m_strThumbnailQuality = 80;
+		private int m_nThumbnailQuality = 80;
 
 		/// <summary>
 		/// Image quality
@@ -764,14 +764,14 @@ namespace Rebex.Web
 		{
 			get
 			{
-				if (m_strThumbnailQuality <= 0)
+				if (m_nThumbnailQuality <= 0)
 					return 80;
 
-				return m_strThumbnailQuality;
+				return m_nThumbnailQuality;
 			}
 			set
 			{
-				m_strThumbnailQuality = value;
+				m_nThumbnailQuality = value;
 			}
 		}
 

@@ -54,12 +54,12 @@ namespace Rebex.Web
 			XmlNode xmldImageNode = GetNodeByFilename(strImageFilePath);
 			if (null != xmldImageNode)
 			{
-				XmlNode xmldTitleNode = xmldImageNode.SelectSingleNode(strElementName);
+				XmlNode xmldElementNode = xmldImageNode.SelectSingleNode(strElementName);
 				try 
 				{
-					if (xmldTitleNode != null && xmldTitleNode.InnerText != null)
+					if (xmldElementNode != null && xmldElementNode.InnerText != null)
 					{
-						return xmldTitleNode.InnerText;
+						return xmldElementNode.InnerText;
 					}
 				}
 				catch (Exception e)
@@ -172,10 +172,10 @@ namespace Rebex.Web
 			{
 				try
 				{
-					XmlNode xmldNextImageNode = xmldImageNode.PreviousSibling;
-					if (xmldNextImageNode != null)
+					XmlNode xmldPreviousImageNode = xmldImageNode.PreviousSibling;
+					if (xmldPreviousImageNode != null)
 					{
-						return xmldNextImageNode.SelectSingleNode("filename").InnerText;
+						return xmldPreviousImageNode.SelectSingleNode("filename").InnerText;
 					}
 				}
 				catch {}

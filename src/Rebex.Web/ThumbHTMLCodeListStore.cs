@@ -51,7 +51,7 @@ namespace Rebex.Web
 				}
 				catch
 				{
-					return new DateTime(1,1,1);
+					return DateTime.MinValue;
 				}
 			}
 		}

@@ -123,7 +123,7 @@ namespace Rebex.Web
 							if (codec.FormatID==ImageFormat.Jpeg.Guid)
 							{
 								EncoderParameters eps=new EncoderParameters(1);
-								eps.Param[0]=new EncoderParameter(Encoder.Quality, (long)m_ig.ThumbnailQuality);
+								eps.Param[0]=new EncoderParameter(Encoder.Quality, m_ig.ThumbnailQuality);
 								thumb.Save(strThumbFilePath, codec, eps);
 								return;
 							}
